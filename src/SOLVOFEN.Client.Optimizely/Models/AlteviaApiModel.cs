@@ -1,0 +1,9 @@
+using Newtonsoft.Json;
+using System.Text.Json.Serialization;
+
+namespace SOLVOFEN.Client.Optimizely.Models
+{
+    public class AlteviaApiModel
+    {
+    }
+}
