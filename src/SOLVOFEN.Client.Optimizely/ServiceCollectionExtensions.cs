@@ -1,5 +1,6 @@
 using EPiServer.Authorization;
 using EPiServer.Shell.Modules;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;

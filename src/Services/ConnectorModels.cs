@@ -1,12 +1,9 @@
 using EPiServer;
 using EPiServer.Commerce.Catalog.ContentTypes;
 using EPiServer.Core;
-using EPiServer.Globalization;
-using EPiServer.Logging;
 using EPiServer.Notification;
 using EPiServer.Security;
 using EPiServer.ServiceLocation;
-using EPiServer.Web.Routing;
 using Mediachase.Commerce;
 using Mediachase.Commerce.Catalog;
 using Newtonsoft.Json.Linq;

@@ -9,7 +9,6 @@ using System.Web;
 using SOLVOFEN.Client.API;
 using SOLVOFEN.Client.API.Contracts;
 using SOLVOFEN.Client.API.Requests;
-using SOLVOFEN.Client.API.Responses;
 using SOLVOFEN.Client.Optimizely.Models;
 
 namespace SOLVOFEN.Client.Optimizely.Controllers

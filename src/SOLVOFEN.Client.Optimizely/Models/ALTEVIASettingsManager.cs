@@ -80,7 +80,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
         IEnumerable<AlteviaSettings> IGPIConnectorSettingsManager.LoadSettings()
         {
-            return (IEnumerable<AlteviaSettings>)Store.LoadAll();
+            return Store.LoadAll().Cast<AlteviaSettings>();
         }
 
         public void DeleteSettings(Guid settingId)

@@ -3,7 +3,6 @@ using EPiServer;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using EPiServer.DataAccess;
-using EPiServer.Framework.DataAnnotations;
 using EPiServer.Framework.Localization;
 using EPiServer.Security;
 using EPiServer.ServiceLocation;
@@ -24,8 +23,6 @@ using System.Xml.XPath;
 using SOLVOFEN.Client.API;
 using SOLVOFEN.Client.API.Contracts;
 using SOLVOFEN.Client.Optimizely.Extensions;
-using SOLVOFEN.Client.Optimizely.Http;
-using SOLVOFEN.Client.Optimizely.Options;
 using static SOLVOFEN.Client.Optimizely.Extensions.AlteviaOptimizelyExtensions;
 
 namespace SOLVOFEN.Client.Optimizely.Models

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using EPiServer;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
-using EPiServer.Editor;
 using EPiServer.ServiceLocation;
 
 namespace SOLVOFEN.Client.Optimizely.Models
