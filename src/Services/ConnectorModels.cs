@@ -575,7 +575,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
         public static IEnumerable<IGrouping<DateTime, string>> GetLog(bool byDate = true)
         {
             string logPath = string.Format(System.Globalization.CultureInfo.CurrentCulture
-                                         , Path.Combine("\\.", "modules\\ALTEVIATranslationServicesConnector\\App_Data\\EPiServerHelper_Log.txt")
+                                         , Path.Combine(".", "modules", "ALTEVIATranslationServicesConnector", "App_Data", "EPiServerHelper_Log.txt")
                                          );
             try
             {

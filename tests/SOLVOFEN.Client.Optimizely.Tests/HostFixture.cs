@@ -76,7 +76,7 @@ namespace SOLVOFEN.Client.Optimizely.Tests
             settings.Name = name;
             settings.ApiUrl = ServiceUrl;
             await Send(HttpMethod.Post, "SaveSettings", settings);
-            return (await Get<AlteviaSettings[]>("GetAllSettings")).Single(s => s.Name == name).Id;
+            return (await Get<AlteviaSettings[]>("GetAllSettings")).Last(s => s.Name == name).Id;
         }
 
         public async Task<Quote> CreatePackage(Guid settingsId, string[] pages, string[] blocks = null, string[] catalogues = null, params string[] targetLanguages)
