@@ -52,16 +52,6 @@ namespace EPiServer.Core
             }
             return ProviderName != null ? text + "_" + ProviderName : text;
         }
-
-        public override bool Equals(object obj)
-        {
-            return obj is ContentReference other && other.ToString() == ToString();
-        }
-
-        public override int GetHashCode()
-        {
-            return ToString().GetHashCode();
-        }
     }
 
     public interface IContent
@@ -251,10 +241,6 @@ namespace EPiServer.SpecializedProperties
 {
     public class PropertyXhtmlString : EPiServer.Core.PropertyData
     {
-        public PropertyXhtmlString()
-        {
-        }
-
         public PropertyXhtmlString(string name, string value) : base(name, typeof(string), value)
         {
         }
