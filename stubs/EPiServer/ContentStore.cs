@@ -115,14 +115,19 @@ namespace EPiServer
 
         public IEnumerable<T> GetChildren<T>(ContentReference contentLink, LoaderOptions options) where T : class
         {
-            return All<T>(LanguageOf(options)).Where(c => ((IContent)c).ParentLink?.ID == contentLink.ID).ToList();
+            return All<T>(LanguageOf(options), c => c.ParentLink?.ID == contentLink.ID);
         }
 
-        internal IEnumerable<T> All<T>(string language) where T : class
+        // The items that match, each copied only once it is chosen.
+        internal IEnumerable<T> All<T>(string language, Func<ContentData, bool> match) where T : class
         {
             lock (sync)
             {
-                return entries.Values.Select(e => Copy<T>(Find(new ContentReference(e.Id), language, out _))).Where(c => c != null).ToList();
+                return entries.Values.Select(e => Find(new ContentReference(e.Id), language, out _))
+                    .Where(v => v != null && match(v.Content))
+                    .Select(Copy<T>)
+                    .Where(c => c != null)
+                    .ToList();
             }
         }
 
@@ -255,7 +260,7 @@ namespace EPiServer.Core
 
         public ContentAssetFolder GetAssetFolder(ContentReference contentLink)
         {
-            return loader.All<ContentAssetFolder>(null).FirstOrDefault(f => f.OwnerLink?.ID == contentLink.ID);
+            return loader.All<ContentAssetFolder>(null, c => (c as ContentAssetFolder)?.OwnerLink?.ID == contentLink.ID).FirstOrDefault();
         }
 
         public IContent GetAssetOwner(ContentReference contentLink)

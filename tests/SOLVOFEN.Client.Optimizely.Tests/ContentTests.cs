@@ -36,15 +36,11 @@ namespace SOLVOFEN.Client.Optimizely.Tests
             return await host.Get<List<TreeNode>>($"{action}?settingsId={settingsId}&sourceLanguageStr=en&parent={parent}");
         }
 
-        private static object Nodes(IEnumerable<TreeNode> nodes)
-        {
-            return nodes.Select(n => (n.Name, n.ContentType)).ToList();
-        }
-
         [Fact]
         public async Task GetAvailablePagesLeavesOutTheRecycleBinAndShowsAPagesChildrenWithItsAssetBlocks()
         {
-            Assert.Equal(Nodes(new[] { new TreeNode { Name = $"Id: {host.Id("Start")} Start", ContentType = TreeContentType.Folder } }), Nodes(await Available("GetAvailablePages", "0")));
+            var top = await Available("GetAvailablePages", "0");
+            Assert.Equal(new[] { ($"Id: {host.Id("Start")} Start", TreeContentType.Folder) }, top.Select(n => (n.Name, n.ContentType)));
             var children = await Available("GetAvailablePages", host.Id("Start"));
             Assert.Equal(new[] { ($"Id: {host.Id("About us")} About us", TreeContentType.Folder), ($"Id: {host.Id("News")} News", TreeContentType.File) }, children.Select(n => (n.Name, n.ContentType)));
             var assets = await Available("GetAvailablePages", host.Id("About us"));
