@@ -6,6 +6,7 @@ using System.Net;
 using System.Xml;
 using EPiServer;
 using EPiServer.Core;
+using EPiServer.DataAbstraction;
 using EPiServer.ServiceLocation;
 using SOLVOFEN.Client.API.Contracts;
 using SOLVOFEN.Client.Optimizely.Models;
@@ -108,7 +109,7 @@ namespace SOLVOFEN.Client.Optimizely.Extensions
                 try
                 {
                     var loader = ServiceLocator.Current.GetInstance<IContentLoader>();
-                    var content = string.IsNullOrEmpty(language)
+                    var content = string.IsNullOrEmpty(language) || ServiceLocator.Current.GetInstance<IContentVersionRepository>().LoadPublished(link, language) == null
                         ? null
                         : loader.Get<IContent>(link, new LoaderOptions { LanguageLoaderOption.Specific(new CultureInfo(language)) });
                     result.Add($"{id} - {(content ?? loader.Get<IContent>(link))?.Name}");
