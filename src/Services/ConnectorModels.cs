@@ -41,6 +41,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
         private static Dictionary<string, List<TreeNode>> _blockTree = new Dictionary<string, List<TreeNode>>();
 
         private static Dictionary<string, List<TreeNode>> _catalogTree = new Dictionary<string, List<TreeNode>>();
+        private static readonly object treesLock = new object();
         private AlteviaApiClient ApiClient;
         private static IEnumerable<IContent> item;
         private static IEnumerable<IContent> globalBlocksFolder;
@@ -244,36 +245,39 @@ namespace SOLVOFEN.Client.Optimizely.Models
                         break;
                 }
                 List<TreeNode> resTreeNodes;
-                selectedTree.TryGetValue(parentNodeID, out resTreeNodes);
-                if (resTreeNodes == null && parentNodeID != "0")
+                lock (treesLock)
                 {
-
-                    ContentReference contentRef = new ContentReference(parentNodeID);
-
-                    IContent content = ServiceLocator.Current.GetInstance<IContentLoader>().Get<IContent>(contentRef, lo);
-                    var childrenNodes = ServiceLocator.Current.GetInstance<IContentLoader>().GetChildren<IContent>(contentRef, lo);
-                    resTreeNodes = BindContent(selectedTree, childrenNodes, parentNodeID, selectedNodes);
-
-
-                    if (content is PageData || content.GetType().IsSubclassOf(typeof(PageData)) || content is BlockData || content.GetType().IsSubclassOf(typeof(BlockData)))
+                    selectedTree.TryGetValue(parentNodeID, out resTreeNodes);
+                    if (resTreeNodes == null && parentNodeID != "0")
                     {
-                        ContentAssetFolder assetsFolder = ServiceLocator.Current.GetInstance<ContentAssetHelper>().GetAssetFolder(contentRef);
-                        if (assetsFolder != null)
+
+                        ContentReference contentRef = new ContentReference(parentNodeID);
+
+                        IContent content = ServiceLocator.Current.GetInstance<IContentLoader>().Get<IContent>(contentRef, lo);
+                        var childrenNodes = ServiceLocator.Current.GetInstance<IContentLoader>().GetChildren<IContent>(contentRef, lo);
+                        resTreeNodes = BindContent(selectedTree, childrenNodes, parentNodeID, selectedNodes);
+
+
+                        if (content is PageData || content.GetType().IsSubclassOf(typeof(PageData)) || content is BlockData || content.GetType().IsSubclassOf(typeof(BlockData)))
                         {
-                            childrenNodes = ServiceLocator.Current.GetInstance<IContentLoader>().GetChildren<IContent>(assetsFolder.ContentLink, lo).Where(c => (c.GetType().IsSubclassOf(typeof(BlockData)) || c is BlockData));
-                            if (childrenNodes.Count() > 0)
-                                BindContent(selectedTree, childrenNodes, parentNodeID, selectedNodes);
+                            ContentAssetFolder assetsFolder = ServiceLocator.Current.GetInstance<ContentAssetHelper>().GetAssetFolder(contentRef);
+                            if (assetsFolder != null)
+                            {
+                                childrenNodes = ServiceLocator.Current.GetInstance<IContentLoader>().GetChildren<IContent>(assetsFolder.ContentLink, lo).Where(c => (c.GetType().IsSubclassOf(typeof(BlockData)) || c is BlockData));
+                                if (childrenNodes.Count() > 0)
+                                    BindContent(selectedTree, childrenNodes, parentNodeID, selectedNodes);
+                            }
+
                         }
-
                     }
-                }
 
 
-                if (resTreeNodes != null)
-                {
-                    foreach (var node in resTreeNodes)
+                    if (resTreeNodes != null)
                     {
-                        node.Status = node.Selected || !partiallySelectedNodes.Contains(node.ID) ? null : "Partially";
+                        foreach (var node in resTreeNodes)
+                        {
+                            node.Status = node.Selected || !partiallySelectedNodes.Contains(node.ID) ? null : "Partially";
+                        }
                     }
                 }
                 return resTreeNodes;
@@ -311,7 +315,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
             LoadItems(quote.SourceLanguageISOCode);
 
-            var filesTree = ApiClient.GetDocuments((long)quoteId).Result.Select(d => d.ToTreeNode());
+            var filesTree = ApiClient.GetDocuments((long)quoteId).Result.Select(d => d.ToTreeNode()).ToList();
 
             List<string> selectedNodes = new List<string>();
 
@@ -462,44 +466,47 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
 
 
-            lo = new LoaderOptions();
-            if (string.IsNullOrEmpty(sourceLanguageStr))
+            lock (treesLock)
             {
-                item = contentLoader.GetChildren<IContent>(ContentReference.RootPage).Where(p => p is PageData || p.GetType().IsSubclassOf(typeof(PageData)));
-                globalBlocksFolder = contentLoader.GetChildren<IContent>(ContentReference.GlobalBlockFolder);
-            }
-            else
-            {
-                lang = new CultureInfo(sourceLanguageStr);
-                lo = new LoaderOptions { LanguageLoaderOption.Specific(lang) };
-            }
-
-            item = contentLoader.GetChildren<IContent>(ContentReference.RootPage, lo).Where(p => p is PageData || p.GetType().IsSubclassOf(typeof(PageData)));
-            globalBlocksFolder = contentLoader.GetChildren<IContent>(ContentReference.GlobalBlockFolder, lo);
-            _tree.Clear();
-            _blockTree.Clear();
-
-
-            if (globalBlocksFolder != null)
-            {
-                treesSourceLanguage = sourceLanguageStr;
-                BindContent(_blockTree, globalBlocksFolder, "0");
-            }
-            if (item != null)
-            {
-                treesSourceLanguage = sourceLanguageStr;
-                BindContent(_tree, item, "0");
-
-            }
-
-            if (hasCommerce)
-            {
-                catalogContent = GetCatalogContent(contentLoader, lo);
-                _catalogTree.Clear();
-                if (catalogContent != null)
+                lo = new LoaderOptions();
+                if (string.IsNullOrEmpty(sourceLanguageStr))
                 {
-                    BindContent(_catalogTree, catalogContent, "0");
+                    item = contentLoader.GetChildren<IContent>(ContentReference.RootPage).Where(p => p is PageData || p.GetType().IsSubclassOf(typeof(PageData)));
+                    globalBlocksFolder = contentLoader.GetChildren<IContent>(ContentReference.GlobalBlockFolder);
+                }
+                else
+                {
+                    lang = new CultureInfo(sourceLanguageStr);
+                    lo = new LoaderOptions { LanguageLoaderOption.Specific(lang) };
+                }
 
+                item = contentLoader.GetChildren<IContent>(ContentReference.RootPage, lo).Where(p => p is PageData || p.GetType().IsSubclassOf(typeof(PageData)));
+                globalBlocksFolder = contentLoader.GetChildren<IContent>(ContentReference.GlobalBlockFolder, lo);
+                _tree.Clear();
+                _blockTree.Clear();
+
+
+                if (globalBlocksFolder != null)
+                {
+                    treesSourceLanguage = sourceLanguageStr;
+                    BindContent(_blockTree, globalBlocksFolder, "0");
+                }
+                if (item != null)
+                {
+                    treesSourceLanguage = sourceLanguageStr;
+                    BindContent(_tree, item, "0");
+
+                }
+
+                if (hasCommerce)
+                {
+                    catalogContent = GetCatalogContent(contentLoader, lo);
+                    _catalogTree.Clear();
+                    if (catalogContent != null)
+                    {
+                        BindContent(_catalogTree, catalogContent, "0");
+
+                    }
                 }
             }
         }

@@ -66,6 +66,22 @@ namespace SOLVOFEN.Client.Optimizely.Tests
         }
 
         [Fact]
+        public void BrowsingFromManyRequestsAtOnceListsEachNodeOnce()
+        {
+            var panes = new[] { ("Pages", "0"), ("Pages", host.Id("Start")), ("Blocks", "0") };
+            var lists = new System.Collections.Concurrent.ConcurrentBag<List<string>>();
+
+            Parallel.For(0, 300, i =>
+            {
+                var connector = new ConnectorModels();
+                connector.LoadItems("en");
+                lists.Add(connector.GetChildren(0, panes[i % 3].Item2, "en", panes[i % 3].Item1).Select(n => n.ID).ToList());
+            });
+
+            Assert.All(lists, ids => Assert.Equal(ids.Distinct(), ids));
+        }
+
+        [Fact]
         public async Task GetAllLanguagesListsTheEnabledLanguagesWithTheirEnglishNames()
         {
             var languages = await host.Get<List<AlteviaLanguageModel>>("GetAllLanguages");
@@ -138,7 +154,7 @@ namespace SOLVOFEN.Client.Optimizely.Tests
         }
 
         [Fact]
-        public void ADocumentInAnotherLanguageThanTheTargetLeavesTheContentUntouched()
+        public void TranslateSavesOnlyADocumentInTheTargetLanguageAndAnswersWhetherItDid()
         {
             var versions = host.Services.GetRequiredService<IContentVersionRepository>();
             var link = new ContentReference(host.Id("News"));
@@ -147,9 +163,12 @@ namespace SOLVOFEN.Client.Optimizely.Tests
             var document = item.CreateXliffFile(out _);
             document.Language = "de";
 
-            item.Translate(document);
-
+            Assert.False(item.Translate(document));
             Assert.Equal(before, versions.List(link).Count());
+
+            document.Language = "sv";
+            Assert.True(item.Translate(document));
+            Assert.Equal("sv", versions.List(link).Last().LanguageBranch);
         }
 
         [Fact]

@@ -6,7 +6,11 @@ using System.Net.Http.Json;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using EPiServer;
+using EPiServer.Core;
+using EPiServer.DataAccess;
 using EPiServer.Notification;
+using EPiServer.Security;
 using Microsoft.Extensions.DependencyInjection;
 using SOLVOFEN.Client.API.Contracts;
 using SOLVOFEN.Client.Optimizely.Models;
@@ -45,6 +49,33 @@ namespace SOLVOFEN.Client.Optimizely.Tests
             Assert.Equal(new[] { "Welcome", "<p>Nice to see you.</p>" }, teaser.Elements("trans-unit").Select(u => u.Element("source").Value));
         }
 
+        // Publishes content of the master language beside the seeded site and answers its id.
+        private string Publish(ContentData content, string name, params PropertyData[] properties)
+        {
+            content.Name = name;
+            content.Property.LanguageBranch = "en";
+            foreach (var property in properties)
+            {
+                content.Property.Add(property);
+            }
+            return host.Services.GetRequiredService<IContentRepository>().Save(content, SaveAction.Publish, AccessLevel.FullAccess).ID.ToString();
+        }
+
+        [Fact]
+        public async Task CreatePackageSendsContentThatRefersBackToItOnlyOnce()
+        {
+            var page = new PageData { LinkURL = "/loop" };
+            var pageId = Publish(page, "Loop page", new PropertyData("Heading", typeof(string), "Round"));
+            var blockId = Publish(new BlockData(), "Loop block", new PropertyData("Back", typeof(ContentReference), new ContentReference(pageId)));
+            Publish(page, "Loop page", new PropertyData("Related", typeof(ContentReference), new ContentReference(blockId)));
+
+            var created = host.CreatePackage(await host.CreateSettings("Loop"), new[] { pageId });
+            Assert.Same(created, await Task.WhenAny(created, Task.Delay(TimeSpan.FromSeconds(30))));
+            var quote = await created;
+
+            Assert.Equal(new[] { pageId, blockId }, (await host.Documents(quote.ID.Value)).Select(d => d.ID));
+        }
+
         [Fact]
         public async Task GetQuotesAndGetQuoteShowTheQuoteWithItsPackageTree()
         {
@@ -58,7 +89,7 @@ namespace SOLVOFEN.Client.Optimizely.Tests
         }
 
         [Fact]
-        public async Task SaveQuoteAddsPagesAndBlocksAndGetSelectedListsThemByType()
+        public async Task SaveQuoteAddsPagesBlocksAndCataloguesAndGetSelectedListsThemByType()
         {
             var settingsId = await host.CreateSettings("Add");
             var quote = await host.CreatePackage(settingsId, new[] { host.Id("News") }, catalogues: new[] { host.Id("Fashion") });
@@ -69,6 +100,7 @@ namespace SOLVOFEN.Client.Optimizely.Tests
                 TargetLanguages = new List<string> { "sv" },
                 SelectedPageIds = new List<string> { host.Id("About us") },
                 SelectedBlockIds = new List<string> { host.Id("Contact block") },
+                SelectedCatalogIds = new List<string> { host.Id("Shirts") },
                 TreeNodes = new List<TreeNode>()
             });
             Assert.True(await saved.Content.ReadFromJsonAsync<bool>());
@@ -76,20 +108,20 @@ namespace SOLVOFEN.Client.Optimizely.Tests
             var query = $"?settingsId={settingsId}&idQuote={quote.ID}";
             Assert.Equal(new[] { host.Id("News"), host.Id("About us") }, await host.Get<string[]>("getSelectedPages" + query));
             Assert.Equal(new[] { host.Id("Contact block") }, await host.Get<string[]>("getSelectedBlocks" + query));
-            Assert.Equal(new[] { host.Id("Fashion") }, await host.Get<string[]>("getSelectedCatalogues" + query));
+            Assert.Equal(new[] { host.Id("Fashion"), host.Id("Shirts") }, await host.Get<string[]>("getSelectedCatalogues" + query));
         }
 
         [Fact]
-        public async Task GetContentListAndGetRelatedContentShowTheQuotesDocumentsAsTreeNodes()
+        public async Task GetContentListAndGetRelatedContentShowTheQuotesDocumentsAsTreeNodesWithEncodedNames()
         {
             var settingsId = await host.CreateSettings("Content");
-            var quote = await host.CreatePackage(settingsId, new[] { host.Id("Start") });
+            var quote = await host.CreatePackage(settingsId, new[] { host.Id("Start"), Publish(new PageData(), "Q&A") });
 
             foreach (var action in new[] { $"GetContentList?quoteId={quote.ID}&settingsId={settingsId}", $"GetRelatedContent?settingsId={settingsId}&id={quote.ID}" })
             {
                 var nodes = await host.Get<List<TreeNode>>(action);
-                Assert.Equal(new[] { "Start", "Contact block" }, nodes.Select(n => n.Name));
-                Assert.Equal(new[] { TreeContentType.File, TreeContentType.Block }, nodes.Select(n => n.ContentType));
+                Assert.Equal(new[] { "Start", "Contact block", "Q&amp;A" }, nodes.Select(n => n.Name));
+                Assert.Equal(new[] { TreeContentType.File, TreeContentType.Block, TreeContentType.File }, nodes.Select(n => n.ContentType));
             }
         }
 

@@ -39,10 +39,14 @@ namespace SOLVOFEN.Client.Optimizely.Tests
         }
 
         [Fact]
-        public async Task AnonymousCallsAndATranslatorsDeleteAreRefused()
+        public async Task AnonymousCallsAndATranslatorsSaveAndDeleteAreRefused()
         {
             var anonymous = await host.Client(null).GetAsync(HostFixture.Module + "GetAllSettings");
             Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
+
+            var saved = await host.Send(HttpMethod.Post, "SaveSettings", new AlteviaSettings { Name = "By translator" }, "translator");
+            Assert.Equal(HttpStatusCode.Forbidden, saved.StatusCode);
+            Assert.DoesNotContain(await host.Get<AlteviaSettings[]>("GetAllSettings"), s => s.Name == "By translator");
 
             var translator = await host.Send(HttpMethod.Delete, "DeleteSettings", Guid.NewGuid(), "translator");
             Assert.Equal(HttpStatusCode.Forbidden, translator.StatusCode);

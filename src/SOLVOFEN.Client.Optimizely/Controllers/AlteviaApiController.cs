@@ -18,6 +18,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
     {
         private AlteviaApiClient ApiClient;
         private IAlteviaApiService alteviaApiService;
+        private HashSet<string> itemsSent = new HashSet<string>();
         public AlteviaSettings alteviaSettings
         {
             get
@@ -154,6 +155,8 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
         {
             foreach (var itemId in allSelectedItems)
             {
+                if (!itemsSent.Add(itemId))
+                    continue;
                 var requests = new List<SaveDocumentsRequest>();
 
                 foreach (var targetLanguage in _quote.TargetLanguages)
@@ -246,6 +249,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
 
                 var allSelectedItems = _quote.SelectedPageIds;
                 allSelectedItems.AddRange(_quote.SelectedBlockIds);
+                allSelectedItems.AddRange(_quote.SelectedCatalogIds);
 
                 log = await AddItemForTranslation(_quote, log, quote, allSelectedItems);
                 await ApiClient.SavePackages(quote.ID.Value, new SOLVOFEN.Client.API.Requests.SavePackageFilesRequest { UserName = User.Identity.Name, Packages = _quote.TreeNodes.ToArray() });
@@ -304,7 +308,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
         }
 
         [HttpPost]
-        [Authorize(Roles = "ALTEVIAAdminVirtualRole,ALTEVIATranslatorVirtualRole")]
+        [Authorize(Roles = "ALTEVIAAdminVirtualRole")]
         public bool SaveSettings([FromBody] AlteviaSettings _settings)
         {
             try

@@ -469,6 +469,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
                         //Set Common Draft
                         ServiceLocator.Current.GetInstance<IContentVersionRepository>().SetCommonDraft(TranslatedContent.ContentLink);
                         ServiceLocator.Current.GetInstance<IContentCacheRemover>().Remove(TranslatedContent.ContentLink);
+                        return true;
                     }
                 }
 
