@@ -5,7 +5,7 @@ namespace SOLVOFEN.Client.Optimizely
 {
     public class AlteviaApiService : IAlteviaApiService
     {
-        public AlteviaSettings _alteviaSettings { get; set; }
+        public AlteviaSettings CurrentSettings { get; set; }
 
         public bool IsInitialized
         {
@@ -19,11 +19,11 @@ namespace SOLVOFEN.Client.Optimizely
 
         public AlteviaSettings GetCurrentSettings()
         {
-            return _alteviaSettings;
+            return CurrentSettings;
         }
         public void SetCurrentSettings(AlteviaSettings alteviaSettings)
         {
-            _alteviaSettings = alteviaSettings;
+            CurrentSettings = alteviaSettings;
         }
     }
 }

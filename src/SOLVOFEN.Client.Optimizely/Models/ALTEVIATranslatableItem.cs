@@ -193,12 +193,12 @@ namespace SOLVOFEN.Client.Optimizely.Models
             string xliff = string.Empty;
 
             string log = string.Empty;
-            StringWriterWithEncoding oSWE = null;
+            StringWriterWithEncoding stringWriter = null;
             try
             {
-                oSWE = new StringWriterWithEncoding(stringBuilder, System.Text.Encoding.UTF8);
+                stringWriter = new StringWriterWithEncoding(stringBuilder, System.Text.Encoding.UTF8);
 
-                using (XmlWriter xmlWriter = XmlWriter.Create(oSWE, writerSettings))
+                using (XmlWriter xmlWriter = XmlWriter.Create(stringWriter, writerSettings))
                 {
                     xmlWriter.WriteStartDocument(true);
                     xmlWriter.WriteStartElement("xliff");
@@ -241,9 +241,9 @@ namespace SOLVOFEN.Client.Optimizely.Models
                                     try
                                     {
                                         lastKey += string.Format(" - Prop Name: {0}", prop.Name);
-                                        XliffTransUnit oItem = prop.ToTransUnit();
-                                        lastKey += string.Format(" - TransUnit: {0}", JsonSerializer.Serialize(oItem)); 
-                                        oItem.ToXliff(xmlWriter);
+                                        XliffTransUnit transUnit = prop.ToTransUnit();
+                                        lastKey += string.Format(" - TransUnit: {0}", JsonSerializer.Serialize(transUnit)); 
+                                        transUnit.ToXliff(xmlWriter);
 
                                         log += string.Format("OK - ContentID {0}: - {1}{2}", ContentID, lastKey, logExceptionSeparator);
                                     }
@@ -288,14 +288,14 @@ namespace SOLVOFEN.Client.Optimizely.Models
                     xmlWriter.WriteEndDocument();
                     xmlWriter.Flush();
 
-                    xliff = oSWE.ToString();
+                    xliff = stringWriter.ToString();
 
                 }
             }
             finally
             {
-                if (oSWE != null)
-                    oSWE.Dispose();
+                if (stringWriter != null)
+                    stringWriter.Dispose();
                 propertyErrors = log;
             }
 
@@ -390,9 +390,9 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
                                 var exceptionsAux = string.Empty;
 
-                                using (var oItem = new ALTEVIATranslatableItem(idCompare, SourceLanguage, TargetLanguage))
+                                using (var usedItem = new ALTEVIATranslatableItem(idCompare, SourceLanguage, TargetLanguage))
                                 {
-                                    internalReferences.AddRange(oItem.GetUsedContentIds(out exceptionsAux, withName, itemsStack));
+                                    internalReferences.AddRange(usedItem.GetUsedContentIds(out exceptionsAux, withName, itemsStack));
                                 }
 
                                 if (!string.IsNullOrEmpty(exceptionsAux))
@@ -433,13 +433,13 @@ namespace SOLVOFEN.Client.Optimizely.Models
                     var contentLoader = ServiceLocator.Current.GetInstance<IContentLoader>();
                     var contentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
 
-                    var destinyLanguage = new LanguageSelector(TargetLanguage);
+                    var targetLanguage = new LanguageSelector(TargetLanguage);
 
-                    Translations = ConvertFromXLiff(xliffFile);
+                    Translations = ConvertFromXliff(xliffFile);
 
                     if (ContentInfo is ILocalizable)
                     {
-                        TranslatedContent = contentRepository.CreateLanguageBranch<IContent>(this.ContentInfo.ContentLink, destinyLanguage);
+                        TranslatedContent = contentRepository.CreateLanguageBranch<IContent>(this.ContentInfo.ContentLink, targetLanguage);
 
                         //Fix default tab properties
                         foreach (var defProperty in TranslatedContent.Property.Where(p => p.Value == null && ContentInfo.Property[p.Name].Value != null && !IgnoredPropertiesList.Contains(p.Name)).ToList())
@@ -544,7 +544,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
         }
 
 
-        private List<XliffTransUnit> ConvertFromXLiff(Document xliffFile)
+        private List<XliffTransUnit> ConvertFromXliff(Document xliffFile)
         {
             List<XliffTransUnit> result = new List<XliffTransUnit>();
             try

@@ -20,7 +20,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
 {
     public class ConnectorModels
     {
-        private const string CONTENT_TYPE_DOCUMENTS = "Pages";
+        private const string CONTENT_TYPE_PAGES = "Pages";
         private const string CONTENT_TYPE_BLOCKS = "Blocks";
         private const string CONTENT_TYPE_CATALOGUES = "Catalogues";
 
@@ -43,7 +43,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
         private static Dictionary<string, List<TreeNode>> _catalogTree = new Dictionary<string, List<TreeNode>>();
         private static readonly object treesLock = new object();
         private AlteviaApiClient ApiClient;
-        private static IEnumerable<IContent> item;
+        private static IEnumerable<IContent> rootPages;
         private static IEnumerable<IContent> globalBlocksFolder;
         private static IEnumerable<IContent> catalogContent;
         private bool hasCommerce = false;
@@ -63,9 +63,9 @@ namespace SOLVOFEN.Client.Optimizely.Models
             }
         }
 
-        public ConnectorModels(AlteviaApiClient _ApiClient) : this()
+        public ConnectorModels(AlteviaApiClient apiClient) : this()
         {
-            ApiClient = _ApiClient;
+            ApiClient = apiClient;
         }
 
         internal static object Publish(string[] contentIds)
@@ -113,8 +113,8 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
                 nodeBody.Selected = selectedItems != null ? selectedItems.Contains(nodeBody.ID) : false;
 
-                var item = contentLoader.GetChildren<IContent>(content.ContentLink);
-                bool hasChildren = item.Count() > 0;
+                var children = contentLoader.GetChildren<IContent>(content.ContentLink);
+                bool hasChildren = children.Count() > 0;
 
                 bool isValid;
                 if (IsContentPublished(content) && !content.IsDeleted)
@@ -233,7 +233,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
                 switch (paneID)
                 {
-                    case CONTENT_TYPE_DOCUMENTS:
+                    case CONTENT_TYPE_PAGES:
                         selectedTree = _tree;
                         break;
                     case CONTENT_TYPE_BLOCKS:
@@ -335,7 +335,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
             {
                 foreach (var f in filesTree)
                 {
-                    if (f.ID == CONTENT_TYPE_DOCUMENTS && _tree.Count > 0)
+                    if (f.ID == CONTENT_TYPE_PAGES && _tree.Count > 0)
                     {
                         f.Children = _tree["0"];
                     }
@@ -471,7 +471,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
                 lo = new LoaderOptions();
                 if (string.IsNullOrEmpty(sourceLanguageStr))
                 {
-                    item = contentLoader.GetChildren<IContent>(ContentReference.RootPage).Where(p => p is PageData || p.GetType().IsSubclassOf(typeof(PageData)));
+                    rootPages = contentLoader.GetChildren<IContent>(ContentReference.RootPage).Where(p => p is PageData || p.GetType().IsSubclassOf(typeof(PageData)));
                     globalBlocksFolder = contentLoader.GetChildren<IContent>(ContentReference.GlobalBlockFolder);
                 }
                 else
@@ -480,7 +480,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
                     lo = new LoaderOptions { LanguageLoaderOption.Specific(lang) };
                 }
 
-                item = contentLoader.GetChildren<IContent>(ContentReference.RootPage, lo).Where(p => p is PageData || p.GetType().IsSubclassOf(typeof(PageData)));
+                rootPages = contentLoader.GetChildren<IContent>(ContentReference.RootPage, lo).Where(p => p is PageData || p.GetType().IsSubclassOf(typeof(PageData)));
                 globalBlocksFolder = contentLoader.GetChildren<IContent>(ContentReference.GlobalBlockFolder, lo);
                 _tree.Clear();
                 _blockTree.Clear();
@@ -491,10 +491,10 @@ namespace SOLVOFEN.Client.Optimizely.Models
                     treesSourceLanguage = sourceLanguageStr;
                     BindContent(_blockTree, globalBlocksFolder, "0");
                 }
-                if (item != null)
+                if (rootPages != null)
                 {
                     treesSourceLanguage = sourceLanguageStr;
-                    BindContent(_tree, item, "0");
+                    BindContent(_tree, rootPages, "0");
 
                 }
 
@@ -631,19 +631,19 @@ namespace SOLVOFEN.Client.Optimizely.Models
         public void SendNotification(string subject, string content, string notificationUsers)
         {
             var notifier = ServiceLocator.Current.GetInstance<INotifier>();
-            List<INotificationUser> notNotificationUsers = new List<INotificationUser>();
+            List<INotificationUser> recipients = new List<INotificationUser>();
             var currentUser =  new NotificationUser(PrincipalInfo.CurrentPrincipal.Identity.Name);
             if (notificationUsers.ToLower() == "current")
             {
-                notNotificationUsers.Add(currentUser);
+                recipients.Add(currentUser);
             }
             else
             {
                 var users = notificationUsers.Split(',');
                 foreach (var user in users)
                 {
-                    if (notNotificationUsers.Where(r => r.UserName == user.Trim()).Count() == 0)
-                        notNotificationUsers.Add(new NotificationUser(user.Trim()));
+                    if (recipients.Where(r => r.UserName == user.Trim()).Count() == 0)
+                        recipients.Add(new NotificationUser(user.Trim()));
                 }
             }
 
@@ -653,7 +653,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
                   ChannelName = "altevia.translation",
                   Content = content,
                   Subject = subject,
-                  Recipients = notNotificationUsers,
+                  Recipients = recipients,
                   Sender = currentUser,
                   TypeName = "PageChanged"
               }

@@ -16,9 +16,9 @@ namespace SOLVOFEN.Client.Optimizely.Models
         {
             try
             {
-                ContentReference referenceOfFor = new ContentReference(idContent);
+                ContentReference contentReference = new ContentReference(idContent);
                 Versions = new List<ContentInfoLanguageBranch>();
-                content = loader.Get<IContent>(referenceOfFor);
+                content = loader.Get<IContent>(contentReference);
                 ID = content.ContentLink.ID.ToString();
                 Name = content.Name;
                 if (content.GetType().IsSubclassOf(typeof(PageData)) || content.GetType() == typeof(PageData))
