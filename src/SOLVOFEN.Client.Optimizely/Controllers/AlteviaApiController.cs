@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Web;
 using SOLVOFEN.Client.API;
 using SOLVOFEN.Client.API.Contracts;
@@ -49,7 +50,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
         // GET: AlteviaApi
         [Authorize(Roles = "ALTEVIAAdminVirtualRole,ALTEVIATranslatorVirtualRole")]
         [HttpGet]
-        public async System.Threading.Tasks.Task<IActionResult> Dashboard(string settingsId=null)
+        public async Task<IActionResult> Dashboard(string settingsId=null)
         {
             LoadSettingsOrDefault(settingsId);
             if (alteviaSettings != null)
@@ -60,7 +61,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
         // GET: AlteviaApi/NewQuote
         [Authorize(Roles = "ALTEVIAAdminVirtualRole,ALTEVIATranslatorVirtualRole")]
         [HttpGet]
-        public async System.Threading.Tasks.Task<IActionResult> NewQuote(string settingsId=null)
+        public async Task<IActionResult> NewQuote(string settingsId=null)
         {
             LoadSettingsOrDefault(settingsId);
             if(alteviaSettings!=null)
@@ -71,16 +72,15 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
         //Get: AlteviaApi/Settings
         [Authorize(Roles = "ALTEVIAAdminVirtualRole")]
         [HttpGet]
-        public async System.Threading.Tasks.Task<IActionResult> Settings()
+        public async Task<IActionResult> Settings()
         {
             return View(new AlteviaApiModel());
         }
         //Get: AlteviaApi/RelatedContent
         [Authorize(Roles = "ALTEVIAAdminVirtualRole,ALTEVIATranslatorVirtualRole")]
         [HttpGet]
-        public async System.Threading.Tasks.Task<IActionResult> RelatedContent(int id)
+        public async Task<IActionResult> RelatedContent(int id)
         {
-            string exceptions = string.Empty;
             return View(new AlteviaApiModel());
         }
 
@@ -90,8 +90,6 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
         {
             alteviaSettings = ALTEVIASettingsManager.Instance.LoadSettings(settingsId);
             ApiClient = new AlteviaApiClient(alteviaSettings.ApiKey, alteviaSettings.SecretKey, alteviaSettings.ApiUrl);
-            var quote = ApiClient.GetQuotes().Result.Where(q => q.ID == id).FirstOrDefault();
-            var documents = ApiClient.GetDocuments(id).Result;
             var relatedContent = GetContentList((ulong)id, settingsId.ToString()).ToList();
             return relatedContent;
         }
@@ -100,8 +98,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
         {
             if (!string.IsNullOrEmpty(settingsId) && (Guid.Empty.ToString() != settingsId))
             {
-                Guid setId = Guid.Parse((settingsId));
-                alteviaSettings = ALTEVIASettingsManager.Instance.LoadSettings(setId);
+                alteviaSettings = ALTEVIASettingsManager.Instance.LoadSettings(Guid.Parse(settingsId));
             }
             else
             {
@@ -119,7 +116,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
         [HttpPost]
         [Authorize(Roles = "ALTEVIAAdminVirtualRole,ALTEVIATranslatorVirtualRole")]
         // POST: AlteviaApi/CreatePackage
-        public async System.Threading.Tasks.Task<Quote> CreatePackage(Guid settingsId, [FromBody] AlteviaQuoteModel _quote)
+        public async Task<Quote> CreatePackage(Guid settingsId, [FromBody] AlteviaQuoteModel _quote)
         {
             try
             {
@@ -142,7 +139,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 log = await AddItemForTranslation(_quote, log, newquote, allSelectedItems);
 
                 //Save package structure
-                await ApiClient.SavePackages(newquote.ID.Value, new SOLVOFEN.Client.API.Requests.SavePackageFilesRequest { UserName = User.Identity.Name, Packages = _quote.TreeNodes.ToArray() });
+                await ApiClient.SavePackages(newquote.ID.Value, new SavePackageFilesRequest { UserName = User.Identity.Name, Packages = _quote.TreeNodes.ToArray() });
                 return newquote;
             }
             catch (System.Exception exc)
@@ -151,7 +148,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
             }
         }
 
-        private async System.Threading.Tasks.Task<string> AddItemForTranslation(AlteviaQuoteModel _quote, string log, Quote newquote, List<string> allSelectedItems)
+        private async Task<string> AddItemForTranslation(AlteviaQuoteModel _quote, string log, Quote newquote, List<string> allSelectedItems)
         {
             foreach (var itemId in allSelectedItems)
             {
@@ -177,7 +174,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
         // GET: AlteviaApiController/GetQuotes/{settingsId}
         [HttpGet]
         [Authorize(Roles = "ALTEVIAAdminVirtualRole,ALTEVIATranslatorVirtualRole")]
-        public async System.Threading.Tasks.Task<List<Quote>> GetQuotes(string settingsId = "")
+        public async Task<List<Quote>> GetQuotes(string settingsId = "")
         {
             try
             {
@@ -192,9 +189,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 if (alteviaSettings != null)
                     ApiClient = new AlteviaApiClient(alteviaSettings.ApiKey, alteviaSettings.SecretKey, alteviaSettings.ApiUrl);
 
-                var quotes = ApiClient.GetQuotes();
-                var result = await quotes;
-                return result;
+                return await ApiClient.GetQuotes();
             }
             catch (System.Exception ex)
             {
@@ -205,18 +200,16 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
         // POST AlteviaApiController/ImportTranslations/{id}
         [HttpPost]
         [Authorize(Roles = "ALTEVIAAdminVirtualRole,ALTEVIATranslatorVirtualRole")]
-        public async System.Threading.Tasks.Task<string> ImportTranslations(Guid settingsId, [FromBody] int idQuote)
+        public async Task<string> ImportTranslations(Guid settingsId, [FromBody] int idQuote)
         {
             string res = string.Empty;
             if (idQuote != 0)
             {
-                var idlong = (long)idQuote;
                 alteviaSettings = ALTEVIASettingsManager.Instance.LoadSettings(settingsId);
                 ApiClient = new AlteviaApiClient(alteviaSettings.ApiKey, alteviaSettings.SecretKey, alteviaSettings.ApiUrl);
-                var quotes = ApiClient.GetQuotes();
-                var quote = (await quotes).Where(q => q.ID == idlong).FirstOrDefault();
+                var quote = (await ApiClient.GetQuotes()).Where(q => q.ID == idQuote).FirstOrDefault();
 
-                var documents = await ApiClient.GetDocuments(idlong);
+                var documents = await ApiClient.GetDocuments(idQuote);
 
                 foreach (var doc in documents)
                 {
@@ -236,7 +229,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
 
         [HttpPost]
         [Authorize(Roles = "ALTEVIAAdminVirtualRole,ALTEVIATranslatorVirtualRole")]
-        public async System.Threading.Tasks.Task<bool> SaveQuote(Guid settingsId, [FromBody] AlteviaQuoteModel _quote)
+        public async Task<bool> SaveQuote(Guid settingsId, [FromBody] AlteviaQuoteModel _quote)
         {
             try
             {
@@ -252,7 +245,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 allSelectedItems.AddRange(_quote.SelectedCatalogIds);
 
                 log = await AddItemForTranslation(_quote, log, quote, allSelectedItems);
-                await ApiClient.SavePackages(quote.ID.Value, new SOLVOFEN.Client.API.Requests.SavePackageFilesRequest { UserName = User.Identity.Name, Packages = _quote.TreeNodes.ToArray() });
+                await ApiClient.SavePackages(quote.ID.Value, new SavePackageFilesRequest { UserName = User.Identity.Name, Packages = _quote.TreeNodes.ToArray() });
                 return true;
             }
             catch (System.Exception exc)
@@ -313,8 +306,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
         {
             try
             {
-                bool saved = ALTEVIASettingsManager.Instance.SaveSettings(_settings);
-                return saved;
+                return ALTEVIASettingsManager.Instance.SaveSettings(_settings);
             }
             catch (Exception e)
             {
@@ -390,10 +382,9 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
 
         [HttpGet]
         [Authorize(Roles = "ALTEVIAAdminVirtualRole,ALTEVIATranslatorVirtualRole")]
-        public async System.Threading.Tasks.Task<IEnumerable<AlteviaSettings>> GetAllSettings()
+        public async Task<IEnumerable<AlteviaSettings>> GetAllSettings()
         {
-            var allSettings = ALTEVIASettingsManager.Instance.LoadAllSettings();
-            return allSettings;
+            return ALTEVIASettingsManager.Instance.LoadAllSettings();
         }
 
         [HttpGet]

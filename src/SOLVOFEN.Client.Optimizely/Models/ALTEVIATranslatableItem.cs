@@ -69,7 +69,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
             //Get Published version of a Page
             LoaderOptions specific = new LoaderOptions
             {
-                LanguageLoaderOption.Specific(new System.Globalization.CultureInfo(sourceLanguage))
+                LanguageLoaderOption.Specific(new CultureInfo(sourceLanguage))
             };
 
             IContentLoader contentLoader = ServiceLocator.Current.GetInstance<IContentLoader>();
@@ -92,7 +92,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
             }
             else
             {
-                ContentInfo = contentLoader.Get<IContent>(ContentReference.Parse(publishedInformation.ContentLink.ToString()), specific);
+                ContentInfo = contentLoader.Get<IContent>(publishedInformation.ContentLink, specific);
             }
 
             ContentType = (ContentInfo.GetType().IsSubclassOf(typeof(PageData)) || ContentInfo.GetType() == typeof(PageData))
@@ -169,7 +169,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
             var xliffBytes = Encoding.UTF8.GetBytes(xliff);
 
-            var xliffBase64 = Convert.ToBase64String(xliffBytes, 0, xliffBytes.Length);
+            var xliffBase64 = Convert.ToBase64String(xliffBytes);
             return new Document()
             {
                 ID = ContentID,
@@ -196,7 +196,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
             StringWriterWithEncoding stringWriter = null;
             try
             {
-                stringWriter = new StringWriterWithEncoding(stringBuilder, System.Text.Encoding.UTF8);
+                stringWriter = new StringWriterWithEncoding(stringBuilder, Encoding.UTF8);
 
                 using (XmlWriter xmlWriter = XmlWriter.Create(stringWriter, writerSettings))
                 {
@@ -310,7 +310,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
         private bool SetProperty(string key, object value)
         {
             var res = false;
-            var prop = (PropertyData)GetProperty(key).CreateWritableClone();
+            var prop = GetProperty(key).CreateWritableClone();
 
             if (prop != null)
             {
@@ -427,7 +427,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
                 {
                     LoaderOptions specific = new LoaderOptions
                     {
-                        LanguageLoaderOption.Specific(new System.Globalization.CultureInfo(SourceLanguage))
+                        LanguageLoaderOption.Specific(new CultureInfo(SourceLanguage))
                     };
 
                     var contentLoader = ServiceLocator.Current.GetInstance<IContentLoader>();
@@ -499,7 +499,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
                     if (trans.target != null && translatedItem.Property[trans.id] != null)
                     {
-                        var prop = (PropertyData)translatedItem.Property[trans.id].CreateWritableClone(); //Create a clone to avoid issue while modifying property
+                        var prop = translatedItem.Property[trans.id].CreateWritableClone(); //Create a clone to avoid issue while modifying property
                         var translation = trans.TargetToPropertyData(prop);
 
                         if (prop.Value != null && prop.Value.GetType() == typeof(BlockData))
@@ -550,7 +550,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
             try
             {
                 var xmlFile = Encoding.UTF8.GetString(Convert.FromBase64String(xliffFile.Contents));
-                var nodes = XDocument.Parse(xmlFile).Descendants("body").Select(node => node);
+                var nodes = XDocument.Parse(xmlFile).Descendants("body");
 
                 foreach (var value in nodes.Elements().ToList())
                 {

@@ -31,8 +31,8 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
 
         private const string PAGE_TYPE_RecycleBin = "SysRecycleBin";
-        private const string commerceAssembly = "bin\\EPiServer.Business.Commerce.dll";
-        private const string mediachaseAssembly = "bin\\Mediachase.Commerce.dll";
+        private const string commerceAssembly = "EPiServer.Business.Commerce.dll";
+        private const string mediachaseAssembly = "Mediachase.Commerce.dll";
 
         // Dictionary<folder_id , treecontent>
         private static Dictionary<string, List<TreeNode>> _tree = new Dictionary<string, List<TreeNode>>();
@@ -56,7 +56,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
             try
             {
 
-                hasCommerce = File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, commerceAssembly.Replace("bin\\", ""))) && File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, mediachaseAssembly.Replace("bin\\", "")));
+                hasCommerce = File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, commerceAssembly)) && File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, mediachaseAssembly));
             }
             catch (Exception)
             {
@@ -513,7 +513,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
         public static IEnumerable<IContent> GetCatalogContent(IContentLoader loader, LoaderOptions lo)
         {
-            return loader.GetChildren<CatalogContent>(ServiceLocator.Current.GetInstance<Mediachase.Commerce.Catalog.ReferenceConverter>().GetRootLink(), lo);
+            return loader.GetChildren<CatalogContent>(ServiceLocator.Current.GetInstance<ReferenceConverter>().GetRootLink(), lo);
         }
 
         #region HELPER FUNCTIONS
@@ -581,9 +581,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
         public static IEnumerable<IGrouping<DateTime, string>> GetLog(bool byDate = true)
         {
-            string logPath = string.Format(System.Globalization.CultureInfo.CurrentCulture
-                                         , Path.Combine(".", "modules", "ALTEVIATranslationServicesConnector", "App_Data", "EPiServerHelper_Log.txt")
-                                         );
+            string logPath = Path.Combine(".", "modules", "ALTEVIATranslationServicesConnector", "App_Data", "EPiServerHelper_Log.txt");
             try
             {
                 if (File.Exists(logPath))
