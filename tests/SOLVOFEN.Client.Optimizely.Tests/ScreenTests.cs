@@ -36,8 +36,7 @@ namespace SOLVOFEN.Client.Optimizely.Tests
         [Fact]
         public async Task TheMenuShowsTheLocalizedItemsWhosePolicyTheUserPasses()
         {
-            var menu = "/EPiServer/SOLVOFEN.Client.Optimizely/AlteviaApi/";
-            var expected = new[] { ("Translations", menu + "Dashboard"), ("Dashboard", menu + "Dashboard"), ("New quote", menu + "NewQuote"), ("Settings", menu + "Settings") };
+            var expected = new[] { ("Translations", HostFixture.Module + "Dashboard"), ("Dashboard", HostFixture.Module + "Dashboard"), ("New quote", HostFixture.Module + "NewQuote"), ("Settings", HostFixture.Module + "Settings") };
             foreach (var (user, count) in new[] { ("admin", 4), ("translator", 3) })
             {
                 var html = await host.Client(user).GetStringAsync("/");

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System;
 using System.Text.Json.Serialization;
+using SOLVOFEN.Client.API;
 
 namespace SOLVOFEN.Client.Optimizely.Models
 {
@@ -25,7 +26,7 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
         [JsonProperty(PropertyName = "apiUrl")]
         [JsonPropertyName("apiUrl")]
-        public string ApiUrl { get; set; } = "http://api.translation-service.example";
+        public string ApiUrl { get; set; } = AlteviaApiClient.DefaultApiUrl;
         [JsonProperty(PropertyName = "sendNotifications")]
         [JsonPropertyName("sendNotifications")]
         public bool SendNotifications { get; set; } = false;
