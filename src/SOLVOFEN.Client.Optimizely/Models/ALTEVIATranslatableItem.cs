@@ -107,7 +107,6 @@ namespace SOLVOFEN.Client.Optimizely.Models
 
         public string SourceLanguage { get; set; }
         public string TargetLanguage { get; set; }
-        List<string> IgnoredPropertyList { get; set; }
         public string ContentType { get; set; }
         
         private List<string> ignoredPropertiesList = new List<string>{
