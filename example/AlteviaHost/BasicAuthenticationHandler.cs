@@ -17,7 +17,7 @@ namespace AlteviaHost
     // to those who hold its permissions.
     public class BasicAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
     {
-        public const string Scheme = "Basic";
+        public const string SchemeName = "Basic";
         private readonly IConfiguration configuration;
 
         public BasicAuthenticationHandler(IOptionsMonitor<AuthenticationSchemeOptions> options, ILoggerFactory logger, UrlEncoder encoder, IConfiguration configuration)
@@ -28,7 +28,7 @@ namespace AlteviaHost
 
         protected override Task<AuthenticateResult> HandleAuthenticateAsync()
         {
-            if (!AuthenticationHeaderValue.TryParse(Request.Headers.Authorization, out var header) || header.Scheme != Scheme || header.Parameter == null)
+            if (!AuthenticationHeaderValue.TryParse(Request.Headers.Authorization, out var header) || header.Scheme != SchemeName || header.Parameter == null)
             {
                 return Task.FromResult(AuthenticateResult.NoResult());
             }
@@ -40,7 +40,7 @@ namespace AlteviaHost
                 return Task.FromResult(AuthenticateResult.Fail("Unknown user or wrong password."));
             }
             var permissions = user.GetSection("Permissions").Get<string[]>() ?? Array.Empty<string>();
-            var identity = new ClaimsIdentity(Scheme);
+            var identity = new ClaimsIdentity(SchemeName);
             identity.AddClaim(new Claim(ClaimTypes.Name, user["Name"]));
             if (permissions.Contains(ALTEVIA_SOLVOFEN.Admin.Name))
             {
@@ -50,12 +50,12 @@ namespace AlteviaHost
             {
                 identity.AddClaim(new Claim(ClaimTypes.Role, "ALTEVIATranslatorVirtualRole"));
             }
-            return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), Scheme)));
+            return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), SchemeName)));
         }
 
         protected override Task HandleChallengeAsync(AuthenticationProperties properties)
         {
-            Response.Headers.WWWAuthenticate = $"{Scheme} realm=\"AlteviaHost\"";
+            Response.Headers.WWWAuthenticate = $"{SchemeName} realm=\"AlteviaHost\"";
             return base.HandleChallengeAsync(properties);
         }
     }

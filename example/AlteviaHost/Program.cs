@@ -21,8 +21,8 @@ builder.Services.AddCmsStandIn("en", "sv", "de");
 builder.Services.AddSingleton(_ => new ReferenceConverter(seeded.CatalogRoot));
 builder.Services.AddAlteviaApi();
 builder.Services.AddControllersWithViews();
-builder.Services.AddAuthentication(BasicAuthenticationHandler.Scheme)
-    .AddScheme<AuthenticationSchemeOptions, BasicAuthenticationHandler>(BasicAuthenticationHandler.Scheme, null);
+builder.Services.AddAuthentication(BasicAuthenticationHandler.SchemeName)
+    .AddScheme<AuthenticationSchemeOptions, BasicAuthenticationHandler>(BasicAuthenticationHandler.SchemeName, null);
 builder.Services.AddAuthorization();
 
 var app = builder.Build();
