@@ -1,6 +1,7 @@
 // Replacement for the Altevia translation service: quotes, their documents and package trees kept in memory,
 // on the wire that AlteviaApiClient speaks. A translator hands a translated document back by posting it again
 // under the same ID and language.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
@@ -61,7 +62,7 @@ namespace TranslationService
             return app;
         }
 
-        private IResult Locked(System.Func<IResult> action)
+        private IResult Locked(Func<IResult> action)
         {
             lock (quotes)
             {
@@ -69,7 +70,7 @@ namespace TranslationService
             }
         }
 
-        private IResult WithQuote(long id, System.Func<StoredQuote, IResult> action)
+        private IResult WithQuote(long id, Func<StoredQuote, IResult> action)
         {
             return Locked(() => quotes.TryGetValue(id, out var quote) ? action(quote) : Results.NotFound());
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -69,7 +70,7 @@ namespace SOLVOFEN.Client.Optimizely.Tests
         public void BrowsingFromManyRequestsAtOnceListsEachNodeOnce()
         {
             var panes = new[] { ("Pages", "0"), ("Pages", host.Id("Start")), ("Blocks", "0") };
-            var lists = new System.Collections.Concurrent.ConcurrentBag<List<string>>();
+            var lists = new ConcurrentBag<List<string>>();
 
             Parallel.For(0, 300, i =>
             {

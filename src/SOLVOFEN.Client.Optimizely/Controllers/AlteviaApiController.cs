@@ -142,7 +142,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 await ApiClient.SavePackages(newquote.ID.Value, new SavePackageFilesRequest { UserName = User.Identity.Name, Packages = _quote.TreeNodes.ToArray() });
                 return newquote;
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 return null;
             }
@@ -191,7 +191,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
 
                 return await ApiClient.GetQuotes();
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 throw ex;
             }
@@ -248,7 +248,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 await ApiClient.SavePackages(quote.ID.Value, new SavePackageFilesRequest { UserName = User.Identity.Name, Packages = _quote.TreeNodes.ToArray() });
                 return true;
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 return false;
             }
@@ -271,7 +271,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 }
                 return task.IsCompletedSuccessfully;
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 return false;
             }
@@ -294,7 +294,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 }
                 return task.IsCompletedSuccessfully;
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 return false;
             }
@@ -323,7 +323,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 ALTEVIASettingsManager.Instance.DeleteSettings(settingsId);
                 return true;
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 return false;
             }
@@ -345,7 +345,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 }
                 return true;
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 return false;
             }
@@ -408,7 +408,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 connector.LoadItems(sourceLanguageStr);
                 return connector.GetChildren(0, parent, sourceLanguageStr, "Pages", 0);
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
 
                 throw exc;
@@ -426,7 +426,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 connector.LoadItems(sourceLanguageStr);
                 return connector.GetChildren(0, parent, sourceLanguageStr, "Catalogues", 0);
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
 
                 throw exc;
@@ -445,7 +445,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 connector.LoadItems(sourceLanguageStr);
                 return connector.GetChildren(0, parent, sourceLanguageStr, "Blocks", 0);
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
 
                 throw exc;
@@ -463,7 +463,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 var docs = ApiClient.GetDocuments(idQuote).Result;
                 return docs.Where(doc => doc.DocumentType == "Page").Select(doc => doc.ID).ToList();
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 return null;
             }
@@ -480,7 +480,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 var docs = ApiClient.GetDocuments(idQuote).Result;
                 return docs.Where(doc => doc.DocumentType == "Block").Select(doc => doc.ID).ToList();
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 return null;
             }
@@ -497,7 +497,7 @@ namespace SOLVOFEN.Client.Optimizely.Controllers
                 var docs = ApiClient.GetDocuments(idQuote).Result;
                 return docs.Where(doc => doc.DocumentType == "Catalog").Select(doc => doc.ID).ToList();
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 return null;
             }
